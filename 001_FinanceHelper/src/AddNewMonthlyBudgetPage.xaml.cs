@@ -8,7 +8,6 @@ using System.Windows.Navigation;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
 using FinanceHelper.ViewModel;
-using Microsoft.Phone.Info;
 using System.Threading;
 using FinanceHelper.DataModel;
 using Microsoft.Phone.Tasks;

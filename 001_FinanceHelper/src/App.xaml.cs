@@ -9,9 +9,6 @@ using System.Data.Linq;
 using FinanceHelper.DataModel;
 using Microsoft.Phone.Data.Linq;
 using System.Collections.Generic;
-using Microsoft.Phone.Info;
-using Microsoft.Phone.Net;
-using Microsoft.Phone.Net.NetworkInformation;
 using Microsoft.Phone.Scheduler;
 
 namespace FinanceHelper

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Markup;
 using Microsoft.Phone.Controls;
 using Microsoft.Phone.Shell;
-using FinanceHelper.Resources;
 using FinanceHelper.DataModel;
 using Microsoft.Advertising.Mobile;
 using Microsoft.Advertising.Mobile.UI;

@@ -4,7 +4,6 @@ using System.Windows;
 using System.Windows.Controls;
 using Microsoft.Phone.Controls;
 using FinanceHelper.ViewModel;
-using FinanceHelper.ResourceAccessors;
 using FinanceHelper.DataModel;
 using Microsoft.Phone.Shell;
 using System.Windows.Markup;

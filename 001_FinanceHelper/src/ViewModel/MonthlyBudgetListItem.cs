@@ -1,7 +1,5 @@
 using System;
 using FinanceHelper.DataModel;
-using FinanceHelper.ResourceWrapper;
-using FinanceHelper.ResourceAccessors;
 using Microsoft.Phone.Shell;
 using System.Windows;
 
