@@ -41,10 +41,19 @@ namespace PhoneStandIn
             return tasks.Count > 0;
         }
 
+        /// <summary>The app's process ends: what it kept only in memory is gone, the device and its storage stay.</summary>
+        public static void EndApp()
+        {
+            Messages.Clear();
+            System.Windows.Controls.Control.ClearFocus();
+            Phone.Controls.PickerBoxDialog.Open = null;
+            IsolatedStorageSettings.Forget();
+        }
+
         /// <summary>A fresh device with an empty isolated store.</summary>
         public static void Reset()
         {
-            Messages.Clear();
+            EndApp();
             Answers.Clear();
             LastTask = null;
             BackgroundAgentsDisabled = false;
@@ -53,11 +62,8 @@ namespace PhoneStandIn
             ShellTile.Tiles.Clear();
             ShellTile.Tiles.Add(new ShellTile());
             ScheduledActionService.Actions.Clear();
-            System.Windows.Controls.Control.ClearFocus();
-            Phone.Controls.PickerBoxDialog.Open = null;
             var store = IsolatedStorageFile.GetUserStoreForApplication();
             foreach (string file in store.GetFileNames("*")) store.DeleteFile(file);
-            IsolatedStorageSettings.Forget();
         }
     }
 }
