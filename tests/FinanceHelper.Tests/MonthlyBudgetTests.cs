@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Media;
 using FinanceHelper.DataModel;
 using FinanceHelper.ViewModel;
 using Microsoft.Phone.Controls;
@@ -201,6 +202,21 @@ namespace FinanceHelper.Tests
             Assert.Same(page, Current);
             Assert.Empty(Find<ListBox>(page, "expenseBudgetItemsListBox").Items);
             Assert.Single(Items(thisMonth));
+        }
+
+        [Fact]
+        public void DueDatesAreColouredByHowSoonTheyFallDue()
+        {
+            Start();
+            Func<int?, bool, Color> colour = (days, paid) => new MonthlyBudget { DueDate = days.HasValue ? DateTime.Today.AddDays(days.Value) : (DateTime?)null, IsPaid = paid }.DueDateColor.Color;
+            Assert.Equal(Colors.Red, colour(-1, false));
+            Assert.Equal(Colors.Orange, colour(0, false));
+            Assert.Equal(Colors.Yellow, colour(5, false));
+            Assert.Equal(Colors.Green, colour(6, false));
+            Assert.Equal(Colors.White, colour(-1, true));
+            Device.DarkTheme = false;
+            Restart();
+            Assert.Equal(Colors.Black, colour(null, false));
         }
     }
 }

@@ -48,7 +48,7 @@ namespace FinanceHelper.Tests
         protected static void Tap(PhoneApplicationPage page, string appBarText)
         {
             page.ApplicationBar.Buttons.Cast<ApplicationBarMenuItem>().Concat(page.ApplicationBar.MenuItems.Cast<ApplicationBarMenuItem>())
-                .Single(b => b.Text == appBarText).RaiseClick();
+                .First(b => b.Text == appBarText).RaiseClick();
         }
 
         protected static void Click(FrameworkElement page, string buttonName) { Find<Button>(page, buttonName).RaiseClick(); }
