@@ -229,7 +229,6 @@ namespace System.Windows.Media
         public override int GetHashCode() { return (A << 24) | (R << 16) | (G << 8) | B; }
         public static bool operator ==(Color a, Color b) { return a.Equals(b); }
         public static bool operator !=(Color a, Color b) { return !a.Equals(b); }
-        public override string ToString() { return string.Format("#{0:X2}{1:X2}{2:X2}{3:X2}", A, R, G, B); }
     }
 
     public static class Colors
@@ -246,7 +245,6 @@ namespace System.Windows.Media
         public static Color Cyan { get { return Color.FromArgb(255, 0, 255, 255); } }
         public static Color Brown { get { return Color.FromArgb(255, 165, 42, 42); } }
         public static Color Gray { get { return Color.FromArgb(255, 128, 128, 128); } }
-        public static Color Transparent { get { return Color.FromArgb(0, 255, 255, 255); } }
     }
 
     public class FontFamily
@@ -259,7 +257,6 @@ namespace System.Windows.Media
 
     public class SolidColorBrush : Brush
     {
-        public SolidColorBrush() { }
         public SolidColorBrush(Color color) { Color = color; }
         public Color Color { get; set; }
     }

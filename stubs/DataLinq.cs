@@ -21,7 +21,6 @@ namespace System.Data.Linq.Mapping
     [AttributeUsage(AttributeTargets.Field | AttributeTargets.Property)]
     public sealed class ColumnAttribute : Attribute
     {
-        public string Name { get; set; }
         public bool IsPrimaryKey { get; set; }
         public bool IsDbGenerated { get; set; }
         public bool IsVersion { get; set; }
@@ -123,8 +122,6 @@ namespace System.Data.Linq
             fileName = source.Substring(12).Replace("isostore:", "").TrimStart('/');
             foreach (var field in TableFields()) field.SetValue(this, GetTable(field.FieldType.GetGenericArguments()[0]));
         }
-
-        public Table<TEntity> GetTable<TEntity>() where TEntity : class { return (Table<TEntity>)GetTable(typeof(TEntity)); }
 
         internal ITable GetTable(Type entityType)
         {
@@ -345,7 +342,7 @@ namespace System.Data.Linq
     }
 
     /// <summary>The many side of an association; Add and Remove call the entity's attach and detach actions.</summary>
-    public sealed class EntitySet<TEntity> : ICollection<TEntity>, IDeferredSet where TEntity : class
+    public sealed class EntitySet<TEntity> : IEnumerable<TEntity>, IDeferredSet where TEntity : class
     {
         private readonly List<TEntity> entities = new List<TEntity>();
         private readonly Action<TEntity> onAdd, onRemove;
@@ -387,11 +384,6 @@ namespace System.Data.Linq
             if (entitySource != null) foreach (var entity in entitySource.ToList()) Add(entity);
         }
 
-        public int Count { get { return Loaded().Count; } }
-        public bool IsReadOnly { get { return false; } }
-        public void Clear() { Assign(null); }
-        public bool Contains(TEntity entity) { return Loaded().Contains(entity); }
-        public void CopyTo(TEntity[] array, int arrayIndex) { Loaded().CopyTo(array, arrayIndex); }
         public IEnumerator<TEntity> GetEnumerator() { return Loaded().ToList().GetEnumerator(); }
         IEnumerator IEnumerable.GetEnumerator() { return GetEnumerator(); }
     }

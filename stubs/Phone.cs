@@ -120,7 +120,6 @@ namespace Microsoft.Phone.Shell
     public class ApplicationBarMenuItem
     {
         public string Text { get; set; }
-        public bool IsEnabled { get; set; } = true;
         public event EventHandler Click;
         /// <summary>Host side: the user taps the item.</summary>
         public void RaiseClick() { if (Click != null) Click(this, EventArgs.Empty); }
@@ -198,7 +197,6 @@ namespace Microsoft.Phone.Tasks
 
     public class MarketplaceDetailTask
     {
-        public string ContentIdentifier { get; set; }
         public void Show() { Device.LastTask = this; }
     }
 }

@@ -16,11 +16,7 @@ namespace System.Windows
     public delegate void RoutedEventHandler(object sender, RoutedEventArgs e);
     public class RoutedEventArgs : EventArgs { }
 
-    public class ApplicationUnhandledExceptionEventArgs : EventArgs
-    {
-        public Exception ExceptionObject { get; set; }
-        public bool Handled { get; set; }
-    }
+    public class ApplicationUnhandledExceptionEventArgs : EventArgs { }
 
     public struct Thickness
     {
@@ -44,7 +40,6 @@ namespace System.Windows
             get { object value; return entries.TryGetValue(key, out value) ? value : null; }
             set { entries[key] = value; }
         }
-        public bool Contains(object key) { return entries.ContainsKey(key); }
     }
 
     public class UIElement : DependencyObject
@@ -221,11 +216,7 @@ namespace System.Windows.Navigation
 
     public delegate void NavigatedEventHandler(object sender, NavigationEventArgs e);
 
-    public class NavigationFailedEventArgs : EventArgs
-    {
-        public Exception Exception { get; set; }
-        public bool Handled { get; set; }
-    }
+    public class NavigationFailedEventArgs : EventArgs { }
 
     public delegate void NavigationFailedEventHandler(object sender, NavigationFailedEventArgs e);
 
