@@ -1,8 +1,6 @@
 // Stand-in for the phone: the Silverlight core (System.Windows) that the app's pages and code use.
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
-using System.Windows.Data;
 using System.Windows.Input;
 using System.Windows.Markup;
 using PhoneStandIn;
