@@ -216,7 +216,7 @@ namespace System.Data.Linq
             var rows = new List<TEntity>();
             foreach (var row in table.Rows)
             {
-                object key = row[mapping.Key.Name].Deserialize(EntityMapping.TypeOf(mapping.Key));
+                object key = KeyOf(row);
                 TEntity entity;
                 if (!identity.TryGetValue(key, out entity)) entity = Materialize(row, key);
                 rows.Add(entity);
@@ -273,14 +273,14 @@ namespace System.Data.Linq
             foreach (var entity in deletes)
             {
                 object key = EntityMapping.Get(entity, mapping.Key.Name);
-                table.Rows.RemoveAll(r => Equals(r[mapping.Key.Name].Deserialize(key.GetType()), key));
+                table.Rows.RemoveAll(r => Equals(KeyOf(r), key));
                 identity.Remove(key);
                 changed.Remove(entity);
             }
             foreach (var entity in changed)
             {
                 object key = EntityMapping.Get(entity, mapping.Key.Name);
-                int index = table.Rows.FindIndex(r => Equals(r[mapping.Key.Name].Deserialize(key.GetType()), key));
+                int index = table.Rows.FindIndex(r => Equals(KeyOf(r), key));
                 if (index >= 0) table.Rows[index] = ToRow(entity);
             }
             foreach (var entity in inserts)
@@ -292,6 +292,11 @@ namespace System.Data.Linq
             inserts.Clear();
             deletes.Clear();
             changed.Clear();
+        }
+
+        private object KeyOf(Dictionary<string, JsonElement> row)
+        {
+            return row[mapping.Key.Name].Deserialize(EntityMapping.TypeOf(mapping.Key));
         }
 
         private Dictionary<string, JsonElement> ToRow(TEntity entity)
