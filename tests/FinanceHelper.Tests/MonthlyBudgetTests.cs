@@ -80,7 +80,8 @@ namespace FinanceHelper.Tests
         public void ANewMonthStartsFromTheRecurringBudgetLastMonthOrBoth()
         {
             var list = OpenMonthlyBudgets();
-            Assert.Equal(new[] { "Recurring Budget Only" }, Find<ListPicker>(GoToAdd(), "startBalanceListPicker").Items.Select(Display));
+            Tap(list, "add");
+            Assert.Equal(new[] { "Recurring Budget Only" }, Find<ListPicker>(Current, "startBalanceListPicker").Items.Select(Display));
             Tap(Current, "cancel");
 
             CreateMonth(April, "Recurring Budget Only");
@@ -106,12 +107,6 @@ namespace FinanceHelper.Tests
             Assert.Empty(Items(April.AddMonths(4)));
             Tap(Current, "cancel");
             Assert.Equal(3, Find<ListBox>(list, "budgetListBox").Items.Count);
-        }
-
-        private PhoneApplicationPage GoToAdd()
-        {
-            Tap(Current, "add");
-            return Current;
         }
 
         [Fact]
