@@ -301,5 +301,12 @@ namespace Phone.Controls
             Open = null;
             if (Closed != null) Closed(this, EventArgs.Empty);
         }
+
+        /// <summary>Host side: the user leaves the picker with the back key, picking nothing.</summary>
+        public void Dismiss()
+        {
+            Open = null;
+            if (Closed != null) Closed(this, EventArgs.Empty);
+        }
     }
 }

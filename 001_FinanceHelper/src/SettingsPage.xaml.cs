@@ -61,8 +61,8 @@ namespace FinanceHelper
         #region Screen Color Selection Methods
 
         /// <summary>
-        /// Builds the colour picker once per page instance; customDialog_Closed stores whichever
-        /// item is selected when it closes.
+        /// Builds the colour picker once per page instance; customDialog_Closed stores the item
+        /// that is selected when it closes, and keeps the colour when none is.
         /// </summary>
         private  void InitCustomColorPickerDialog()
         {
@@ -143,6 +143,8 @@ namespace FinanceHelper
 
         private void customDialog_Closed(object sender, EventArgs e)
         {
+            if (customDialog.SelectedItem == null)
+                return;
             // The dialog's selected item is stored as the new colour.
             settings.CurrentColor = (ColorItem)customDialog.SelectedItem;
             // The DataContext is reassigned so the bindings on this page pick up the new colour.

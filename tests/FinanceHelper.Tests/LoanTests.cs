@@ -96,6 +96,8 @@ namespace FinanceHelper.Tests
             var edit = (LoanEditPage)Current;
             Assert.Equal("12.000%", Find<TextBox>(edit, "interestRateTextBox").Text);
             Assert.Equal("$661.86", Find<TextBlock>(edit, "interestWithoutExtraTextBlock").Text);
+            App.ViewModel.CalculateCumulativeInterest(0, new DateTime(2026, 1, 15), out int payments);
+            Assert.Equal(12, payments);
 
             Type(edit, "extraPaymentTextBox", "200");
             Tap(edit, "save");

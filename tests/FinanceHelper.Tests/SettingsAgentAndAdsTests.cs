@@ -66,6 +66,10 @@ namespace FinanceHelper.Tests
             Assert.Equal(Color.FromArgb(255, 51, 102, 51), ((SolidColorBrush)Find<Button>(settings, "buttonColor").Background).Color);
 
             Click(settings, "buttonColor");
+            PickerBoxDialog.Open.Dismiss();
+            Assert.Equal(Color.FromArgb(255, 51, 102, 51), Find<GradientStop>(settings, "mainColor").Color);
+
+            Click(settings, "buttonColor");
             Assert.Equal("Screen Colors", PickerBoxDialog.Open.Title);
             PickerBoxDialog.Open.Pick(2);
 

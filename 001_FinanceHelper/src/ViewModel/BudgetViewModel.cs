@@ -633,12 +633,11 @@ namespace FinanceHelper.ViewModel
                 }
 
                 // The counter starts at 1 and is bumped after every payment, so it ends one past
-                // the number of payments made. Example: a loan paid off in 3 payments returns
-                // numberOfPayments = 4. The schedule method below subtracts 1 for the same reason.
+                // the number of payments made, hence the -1 below, as in the schedule method.
                 tempPaymentNumbers++;
             }
 
-            numberOfPayments = tempPaymentNumbers;
+            numberOfPayments = tempPaymentNumbers - 1;
 
             return Math.Round(cumulativeInterest, 2);
         }
