@@ -256,15 +256,15 @@ namespace Microsoft.Phone.Scheduler
 
     public abstract class BackgroundAgent
     {
-        internal ScheduledTask Running;
-        /// <summary>Tells the scheduler that the run finished; the task's LastScheduledTime is the start of this run.</summary>
-        protected void NotifyComplete() { Running.LastScheduledTime = DateTime.Now; }
+        /// <summary>Tells the scheduler that the run finished.</summary>
+        protected void NotifyComplete() { }
     }
 
     public abstract class ScheduledTaskAgent : BackgroundAgent
     {
         protected abstract void OnInvoke(ScheduledTask task);
-        internal void Invoke(ScheduledTask task) { Running = task; OnInvoke(task); }
+        /// <summary>As the phone's scheduler does, the task's LastScheduledTime is this run when the agent is invoked.</summary>
+        internal void Invoke(ScheduledTask task) { task.LastScheduledTime = DateTime.Now; OnInvoke(task); }
     }
 }
 

@@ -44,16 +44,19 @@ namespace FinHelpScheduledTaskAgent
         /// </remarks>
         protected override void OnInvoke(ScheduledTask task)
         {
-            DateTime taskLastRanOn = task.LastScheduledTime;
+            // The task's LastScheduledTime is already this run, so the day of the agent's last
+            // refresh is kept in the shared file.
+            IsoStorageData isoFileData = MutexedIsoStorageFile.Read();
+            DateTime taskLastRanOn = isoFileData.AgentLastRanOn;
             DateTime now = DateTime.Now;
-            // Skips the refresh when the task already ran earlier today, so the tile is rebuilt at
-            // most once per calendar day. The date part is compared, not the elapsed time.
+            // Skips the refresh when the agent already refreshed the tile earlier today, so the
+            // tile is rebuilt at most once per calendar day. The date part is compared, not the
+            // elapsed time.
             if (taskLastRanOn.Date != now.Date)
             {
                 // Takes the first active tile, which is the app's primary tile. First() throws
                 // when the sequence is empty.
                 ShellTile tileToUpdate = (ShellTile)(from i in ShellTile.ActiveTiles select i).First();
-                IsoStorageData isoFileData = MutexedIsoStorageFile.Read();
                 int days = isoFileData.DaysTillShowAsDue;
                 string LiveTileBackContent = string.Empty;
                 int numItems = 0;
@@ -84,6 +87,8 @@ namespace FinHelpScheduledTaskAgent
                     };
                     tileToUpdate.Update(newTileData);
                 }
+                isoFileData.AgentLastRanOn = now;
+                MutexedIsoStorageFile.Write(isoFileData);
             }
 
             // Called on every path, including the skipped day, so the scheduler knows the run

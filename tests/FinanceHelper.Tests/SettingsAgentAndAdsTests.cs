@@ -106,6 +106,12 @@ namespace FinanceHelper.Tests
             ShellTile.ActiveTiles.First().Update(new StandardTileData { Count = 99 });
             Device.RunScheduledAgent(typeof(ScheduledAgent));
             Assert.Equal(99, ((StandardTileData)Device.PrimaryTile).Count);
+
+            var lastRun = MutexedIsoStorageFile.Read();
+            lastRun.AgentLastRanOn = DateTime.Today.AddDays(-1);
+            MutexedIsoStorageFile.Write(lastRun);
+            Device.RunScheduledAgent(typeof(ScheduledAgent));
+            Assert.Equal(3, ((StandardTileData)Device.PrimaryTile).Count);
         }
 
         [Fact]
