@@ -298,11 +298,10 @@ namespace Phone.Controls
         {
             SelectedIndex = index;
             SelectedItem = ItemSource.Cast<object>().ElementAt(index);
-            Open = null;
-            if (Closed != null) Closed(this, EventArgs.Empty);
+            Dismiss();
         }
 
-        /// <summary>Host side: the user leaves the picker with the back key, picking nothing.</summary>
+        /// <summary>Host side: the picker closes; alone, the user leaves it with the back key, picking nothing.</summary>
         public void Dismiss()
         {
             Open = null;
