@@ -47,12 +47,12 @@ namespace FinHelpScheduledTaskAgent
             // The task's LastScheduledTime is already this run, so the day of the agent's last
             // refresh is kept in the shared file.
             IsoStorageData isoFileData = MutexedIsoStorageFile.Read();
-            DateTime taskLastRanOn = isoFileData.AgentLastRanOn;
+            DateTime agentLastRanOn = isoFileData.AgentLastRanOn;
             DateTime now = DateTime.Now;
             // Skips the refresh when the agent already refreshed the tile earlier today, so the
             // tile is rebuilt at most once per calendar day. The date part is compared, not the
             // elapsed time.
-            if (taskLastRanOn.Date != now.Date)
+            if (agentLastRanOn.Date != now.Date)
             {
                 // Takes the first active tile, which is the app's primary tile. First() throws
                 // when the sequence is empty.
